@@ -54,9 +54,7 @@ namespace Civil3DCleaner
                 string[] subKeysNames = subKeys.GetSubKeyNames();
                 foreach (string k in subKeysNames)
                 {
-                    // The name match is exact and case-sensitive, so a differently cased key is
-                    // left in place.
-                    if (k == keyToDelete)
+                    if (string.Equals(k, keyToDelete, StringComparison.OrdinalIgnoreCase))
                     {
                         try
                         {

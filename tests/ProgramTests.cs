@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Civil3DCleaner.Tests
@@ -46,19 +47,43 @@ namespace Civil3DCleaner.Tests
         }
 
         [Fact]
-        public void RunDeletesBothSettingsFolders()
+        public void RunDeletesSettingsFoldersAndProfileKey()
         {
             MakeSettingsFolder(LocalFolder);
             MakeSettingsFolder(RoamingFolder);
             string sibling = Path.Combine(appData, "Local", "Autodesk", "C3D 2022");
             Directory.CreateDirectory(sibling);
+            const string location = @"Software\Autodesk\AutoCAD\R24.0\";
+            // The first key of the location that is not there yet is the one the test removes.
+            string created = location + "ACAD-4100:407";
+            string[] parts = location.TrimEnd('\\').Split('\\');
+            for (int i = 1; i <= parts.Length; i++)
+            {
+                string key = string.Join(@"\", parts, 0, i);
+                if (Registry.CurrentUser.OpenSubKey(key) == null)
+                {
+                    created = key;
+                    break;
+                }
+            }
+            Registry.CurrentUser.CreateSubKey(location + @"ACAD-4100:409\Profiles").Dispose();
+            Registry.CurrentUser.CreateSubKey(location + "ACAD-4100:407").Dispose();
+            try
+            {
+                string output = RunProgram();
 
-            string output = RunProgram();
-
-            Assert.Equal("", output);
-            Assert.False(Directory.Exists(LocalFolder));
-            Assert.False(Directory.Exists(RoamingFolder));
-            Assert.True(Directory.Exists(sibling));
+                Assert.Equal("", output);
+                Assert.False(Directory.Exists(LocalFolder));
+                Assert.False(Directory.Exists(RoamingFolder));
+                Assert.True(Directory.Exists(sibling));
+                Assert.Null(Registry.CurrentUser.OpenSubKey(location + "ACAD-4100:409"));
+                Assert.NotNull(Registry.CurrentUser.OpenSubKey(location + "ACAD-4100:407"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(created, false);
+                Registry.CurrentUser.DeleteSubKeyTree(location + "ACAD-4100:409", false);
+            }
         }
 
         [Fact]
