@@ -68,7 +68,9 @@ namespace Civil3DCleaner
                         }
                     }
                 }
+                subKeys.Close();
             }
+            reg.Close();
 
             return successfulDeletion;
         }
