@@ -19,9 +19,9 @@ namespace Civil3DCleaner
 
             // Each step runs even if an earlier one fails; the returned flags are not checked, so
             // a failure only shows its message and waits for Enter.
-            bool deleteFolder_1 = DeleteFolder(localpath);
-            bool deleteFolder_2 = DeleteFolder(roamingpath);
-            bool deleteRegEntry_3 = DeleteRegistryKey(regini_key_location, regini_key_name);
+            DeleteFolder(localpath);
+            DeleteFolder(roamingpath);
+            DeleteRegistryKey(regini_key_location, regini_key_name);
         }
         private static bool DeleteFolder(string folderpath)
         {
