@@ -9,7 +9,7 @@ namespace Civil3DCleaner
         static void Main(string[] args)
         {
             #region Paths Configuration
-            // The parent of the roaming application-data folder is the user profile folder, so
+            // The parent of the roaming application-data folder is the AppData folder, so
             // appending "\Local" and "\Roaming" reaches both settings trees from one base.
             string localpath = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).FullName + @"\Local\Autodesk\C3D 2021";
             string roamingpath = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).FullName + @"\Roaming\Autodesk\C3D 2021";
